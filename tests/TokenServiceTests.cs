@@ -113,6 +113,8 @@ namespace Pelrovio.PS.Auto.SSO.Tests
             Assert.Equal(HttpStatusCode.OK, result.HttpStatusCode);
             Assert.NotEqual(pair.Token, result.Data!.Token);
             Assert.Equal(HttpStatusCode.OK, (await _service.CheckTokenRevoked(result.Data.Token)).HttpStatusCode);
+            // A slash or question mark in a refresh token still reaches the route, which refuses it as unknown.
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _service.GenerateRefreshToken("a/b?c")).HttpStatusCode);
         }
 
         [Fact]
@@ -121,10 +123,12 @@ namespace Pelrovio.PS.Auto.SSO.Tests
             var pair = await Pair();
 
             var before = await _service.CheckTokenRevoked(pair.Token);
+            var withoutToken = await _service.CheckTokenRevoked();
             var revoke = await _service.Revoke(new RevokeTokenDto { Token = pair.Token, RefreshToken = pair.RefreshToken });
             var after = await _service.CheckTokenRevoked(pair.Token);
 
             Assert.Equal(HttpStatusCode.OK, before.HttpStatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, withoutToken.HttpStatusCode);
             Assert.Equal(HttpStatusCode.OK, revoke.HttpStatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, after.HttpStatusCode);
         }

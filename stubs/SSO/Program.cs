@@ -16,7 +16,7 @@ var issued = new ConcurrentDictionary<string, Issued>();
 bool PasswordMatches(string? userName, string? password) =>
     !string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password) && app.Configuration[$"Users:{userName}"] == password;
 
-// Tokens are hex strings: TokenService sends them as a header scheme and unescaped in a path.
+// Tokens are hex strings: TokenService sends the token as a header scheme.
 string NewToken() => Guid.NewGuid().ToString("N");
 
 IResult Ok(ResponseDto response)

@@ -16,8 +16,8 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
     {
         /// <summary>
-        /// One HttpClient per instance; the methods below change its default Authorization header,
-        /// so concurrent calls with different tokens share and overwrite that header.
+        /// One HttpClient per instance; each call's token goes in the Authorization header of its
+        /// own request, so calls with different tokens don't share it.
         /// </summary>
         public HttpClient _httpClient { get; set; }
 
@@ -51,18 +51,19 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 const string url = $"SSO/Token/CheckTokenRevoked";
 
+                var request = new HttpRequestMessage(HttpMethod.Delete, url);
+
                 if (!string.IsNullOrEmpty(token))
                 {
                     // The token is passed as the header scheme with no parameter, so the header
-                    // value is the raw token; a null or empty token leaves whatever header an
-                    // earlier call set.
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token);
+                    // value is the raw token; a null or empty token sends no header.
+                    request.Headers.Authorization = new AuthenticationHeaderValue(token);
                 }
 
 
 
                 // This check is sent as DELETE with no body.
-                var response = await _httpClient.DeleteAsync(url);
+                var response = await _httpClient.SendAsync(request);
 
 
 
@@ -126,17 +127,17 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
 
 
-                // The refresh token goes into the path unescaped, so characters such as '/' or '?'
-                // in it change the route.
-                var url = $"SSO/Token/GenerateRefreshToken/{refreshToken}";
+                // The refresh token is escaped, so characters such as '/' or '?' stay in its segment.
+                var url = $"SSO/Token/GenerateRefreshToken/{Uri.EscapeDataString(refreshToken)}";
+
+                var request = new HttpRequestMessage(HttpMethod.Get, url);
 
                 if (!string.IsNullOrEmpty(token))
                 {
-                    // Replaces the header for all later calls on this client, not just this one.
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token);
+                    request.Headers.Authorization = new AuthenticationHeaderValue(token);
                 }
 
-                var response = await _httpClient.GetAsync(url);
+                var response = await _httpClient.SendAsync(request);
 
 
 
@@ -200,11 +201,13 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var url = $"SSO/Token/GenerateSSOKey";
 
+                var request = new HttpRequestMessage(HttpMethod.Post, url);
+
 
 
                 if (!string.IsNullOrEmpty(token))
                 {
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token);
+                    request.Headers.Authorization = new AuthenticationHeaderValue(token);
                 }
 
 
@@ -214,7 +217,9 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
-                var response = await _httpClient.PostAsync(url, content);
+                request.Content = content;
+
+                var response = await _httpClient.SendAsync(request);
 
 
 
@@ -275,9 +280,11 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var url = $"SSO/Token/GenerateToken";
 
+                var request = new HttpRequestMessage(HttpMethod.Post, url);
+
                 if (!string.IsNullOrEmpty(token))
                 {
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token);
+                    request.Headers.Authorization = new AuthenticationHeaderValue(token);
                 }
 
 
@@ -287,7 +294,9 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
-                var response = await _httpClient.PostAsync(url, content);
+                request.Content = content;
+
+                var response = await _httpClient.SendAsync(request);
 
 
 
@@ -345,9 +354,11 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var url = $"SSO/Token/Revoke";
 
+                var request = new HttpRequestMessage(HttpMethod.Put, url);
+
                 if (!string.IsNullOrEmpty(token))
                 {
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token);
+                    request.Headers.Authorization = new AuthenticationHeaderValue(token);
                 }
 
 
@@ -356,8 +367,10 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
                 var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
+                request.Content = content;
+
                 // Revocation is sent as PUT with both tokens in the JSON body.
-                var response = await _httpClient.PutAsync(url, content);
+                var response = await _httpClient.SendAsync(request);
 
 
 
