@@ -49,7 +49,7 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
 
 
-                const string url = $"SSO/Token/CheckTokenRevoked";
+                const string url = "SSO/Token/CheckTokenRevoked";
 
                 var request = new HttpRequestMessage(HttpMethod.Delete, url);
 
@@ -199,7 +199,7 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
 
 
-                var url = $"SSO/Token/GenerateSSOKey";
+                var url = "SSO/Token/GenerateSSOKey";
 
                 var request = new HttpRequestMessage(HttpMethod.Post, url);
 
@@ -278,7 +278,7 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
 
 
-                var url = $"SSO/Token/GenerateToken";
+                var url = "SSO/Token/GenerateToken";
 
                 var request = new HttpRequestMessage(HttpMethod.Post, url);
 
@@ -352,7 +352,7 @@ namespace Pelrovio.PS.Auto.SSO.Services.Tokens
 
 
 
-                var url = $"SSO/Token/Revoke";
+                var url = "SSO/Token/Revoke";
 
                 var request = new HttpRequestMessage(HttpMethod.Put, url);
 
